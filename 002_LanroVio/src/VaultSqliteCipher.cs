@@ -20,7 +20,7 @@ namespace LanroVio
         {
             _machineIdentity = new MachineIdentity().GetSerialNumberFromWin32_BIOS() + "";
 
-            SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_e_sqlcipher());
+            SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlite3mc());
 
             _appDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
 

@@ -1,4 +1,3 @@
-using Flexlib;
 using System.Collections.Generic;
 
 

@@ -10,7 +10,6 @@ using Microsoft.CSharp.RuntimeBinder;
 using System.Runtime.CompilerServices;
 using Microsoft.Scripting;
 using System.Data.SQLite;
-using FlexConn;
 using BriviTec;
 using System.Data.Sql;
 using System.Data.SqlClient;
