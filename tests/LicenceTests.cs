@@ -1,0 +1,132 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using BriviTec;
+using PelraNiaLicenseValidation;
+using SolmeVex;
+using SqlServer;
+using Xunit;
+
+namespace PelraNia.Tests
+{
+    /// <summary>The licence check on the SQL Server stand-in, and the jobs that stand behind it.</summary>
+    public class LicenceTests
+    {
+        readonly string _file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "pelrania.db");
+        readonly StringWriter _output = new StringWriter();
+
+        public LicenceTests()
+        {
+            Console.SetIn(new StringReader(""));
+            Console.SetOut(_output);
+        }
+
+        /// <summary>Starts the stand-in over a new SQLite file; with the schema, the licence rows hold a code that is no key.</summary>
+        string Start(bool withSchema = true)
+        {
+            using (var conn = new SQLiteConnection("Data Source=" + _file))
+            {
+                conn.Open();
+                if (withSchema)
+                {
+                    new SQLiteCommand(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PelraNia.sql")), conn).ExecuteNonQuery();
+                    foreach (var (item, description) in new[] { ("LicensedTo", "Tried As A New User"), ("LicenseCode", "NOT-A-KEY"), ("LicensedPeriod", "12"), ("LicensedUsers", "5") })
+                    {
+                        var insert = new SQLiteCommand("INSERT INTO FLXPROFILE (ITEM, DESCRIPTION) VALUES (@item, @description)", conn);
+                        insert.Parameters.AddWithValue("@item", item);
+                        insert.Parameters.AddWithValue("@description", description);
+                        insert.ExecuteNonQuery();
+                    }
+                    foreach (string month in new[] { "202601", "202602", "202603" })
+                    {
+                        var insert = new SQLiteCommand("INSERT INTO documentbatches (monthcode) VALUES (@month)", conn);
+                        insert.Parameters.AddWithValue("@month", month);
+                        insert.ExecuteNonQuery();
+                    }
+                }
+            }
+            var server = new SqlServerStandIn(0, _file);
+            return "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=PelraNia;User ID=sa;Password=any";
+        }
+
+        long Scalar(string sql)
+        {
+            using var conn = new SQLiteConnection("Data Source=" + _file);
+            conn.Open();
+            return (long)new SQLiteCommand(sql, conn).ExecuteScalar();
+        }
+
+        [Fact]
+        public void LicenceWithACodeThatIsNoKeyFails()
+        {
+            Assert.False(new LicenseValidation(Start()).IsValidLicense());
+
+            Assert.Contains("Invalid License Key NOT-A-KEY", _output.ToString());
+        }
+
+        [Fact]
+        public void LicenceWithoutItsTablesFailsWithTheError()
+        {
+            Assert.False(new LicenseValidation(Start(withSchema: false)).IsValidLicense());
+
+            Assert.Contains("Error SQL logic error", _output.ToString());
+            Assert.Contains("no such table: FLXPROFILE", _output.ToString());
+        }
+
+        [Fact]
+        public void PelraniaBdvrRefusesCommandsBehindTheLicence()
+        {
+            string result = new PelraniaBdvr(Start(), "STANDARD").BDVRCommadExecution("CREATE TABLE BEHIND (A INT)");
+
+            Assert.EndsWith("[CREATE TABLE BEHIND (A INT)]", result);
+            Assert.Contains("Your PelraNia License Failed the test", _output.ToString());
+            Assert.Equal(0, Scalar("SELECT COUNT(*) FROM sqlite_master WHERE name = 'BEHIND'"));
+        }
+
+        [Fact]
+        public void FlxDocumentsTablesCreatesNoDocTableBehindTheLicence()
+        {
+            var tables = new FlxDocumentsTables(Start(), "STANDARD");
+
+            Record.Exception(() => tables.FlxDocTable_Create_DocTable("QUESTION"));
+
+            Assert.Equal(0, Scalar("SELECT COUNT(*) FROM sqlite_master WHERE name GLOB 'DOC_*'"));
+        }
+
+        [Fact]
+        public void PostQuestionToPelraniaReturnsTheErrorOfEachValue()
+        {
+            var document = new SingleDocument { DOCNO = "Q1", DOCCODE = "QUESTION", Question = "What is 2+2?" };
+
+            string result = new UniverseDataEntry(Start()).PostQuestionToPelrania(document);
+
+            Assert.StartsWith("Started Bdvr: ", result);
+            Assert.Equal(8, result.Split("Format of the initialization string does not conform to specification").Length - 1);
+        }
+
+        [Fact]
+        public void InsertIntoMarksheetTableMovesEachFileAndInsertsNoRowBehindTheLicence()
+        {
+            string cs = Start();
+            using (var conn = new SQLiteConnection("Data Source=" + _file))
+            {
+                conn.Open();
+                new SQLiteCommand("CREATE TABLE MarksheetReferenceQuestionsResult (Basename TEXT, Docno TEXT)", conn).ExecuteNonQuery();
+            }
+            string root = Path.GetDirectoryName(_file);
+            string source = Directory.CreateDirectory(Path.Combine(root, "source")).FullName;
+            string processed = Directory.CreateDirectory(Path.Combine(root, "processed")).FullName;
+            string[] marksheet = { "{\"basename\":\"b\"}", "{\"docno\":\"Q1\",\"result\":\"PASS\"}", "{\"docno\":\"Q2\",\"result\":\"FAIL\"}", "{\"percentagepass\":\"50\"}" };
+            File.WriteAllLines(Path.Combine(source, "m1.txt"), marksheet);
+            File.WriteAllLines(Path.Combine(source, "m2.txt"), marksheet);
+            File.WriteAllText(Path.Combine(processed, "m1.txt"), "an older m1");
+
+            new ReadMarksheet(source, processed).InsertIntoMarksheetTable(cs);
+
+            Assert.Empty(Directory.GetFiles(source));
+            Assert.Equal(marksheet, File.ReadAllLines(Path.Combine(processed, "m1.txt")));
+            Assert.True(File.Exists(Path.Combine(processed, "m2.txt")));
+            Assert.Equal(0, Scalar("SELECT COUNT(*) FROM MarksheetReferenceQuestionsResult"));
+        }
+    }
+}
