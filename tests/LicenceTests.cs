@@ -105,7 +105,7 @@ namespace PelraNia.Tests
         }
 
         [Fact]
-        public void InsertIntoMarksheetTableMovesEachFileAndInsertsNoRowBehindTheLicence()
+        public void TheProgramMovesEachMarksheetOfItsSettingsFoldersAndInsertsNoRowBehindTheLicence()
         {
             string cs = Start();
             using (var conn = new SQLiteConnection("Data Source=" + _file))
@@ -113,20 +113,30 @@ namespace PelraNia.Tests
                 conn.Open();
                 new SQLiteCommand("CREATE TABLE MarksheetReferenceQuestionsResult (Basename TEXT, Docno TEXT)", conn).ExecuteNonQuery();
             }
-            string root = Path.GetDirectoryName(_file);
-            string source = Directory.CreateDirectory(Path.Combine(root, "source")).FullName;
-            string processed = Directory.CreateDirectory(Path.Combine(root, "processed")).FullName;
+            // SolmeVexApiSettings.json names Marksheets/Source and Marksheets/Processed in the working folder.
+            string working = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetDirectoryName(_file);
+            string source = Directory.CreateDirectory("Marksheets/Source").FullName;
+            string processed = Directory.CreateDirectory("Marksheets/Processed").FullName;
             string[] marksheet = { "{\"basename\":\"b\"}", "{\"docno\":\"Q1\",\"result\":\"PASS\"}", "{\"docno\":\"Q2\",\"result\":\"FAIL\"}", "{\"percentagepass\":\"50\"}" };
             File.WriteAllLines(Path.Combine(source, "m1.txt"), marksheet);
             File.WriteAllLines(Path.Combine(source, "m2.txt"), marksheet);
             File.WriteAllText(Path.Combine(processed, "m1.txt"), "an older m1");
 
-            new ReadMarksheet(source, processed).InsertIntoMarksheetTable(cs);
+            try
+            {
+                typeof(ReadMarksheet).Assembly.EntryPoint.Invoke(null, new object[] { new[] { cs } });
+            }
+            finally
+            {
+                Environment.CurrentDirectory = working;
+            }
 
             Assert.Empty(Directory.GetFiles(source));
             Assert.Equal(marksheet, File.ReadAllLines(Path.Combine(processed, "m1.txt")));
             Assert.True(File.Exists(Path.Combine(processed, "m2.txt")));
             Assert.Equal(0, Scalar("SELECT COUNT(*) FROM MarksheetReferenceQuestionsResult"));
+            Assert.Contains("Invalid License Key NOT-A-KEY", _output.ToString());
         }
     }
 }

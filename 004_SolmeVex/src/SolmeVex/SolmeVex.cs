@@ -13,8 +13,8 @@ namespace SolmeVex {
     {
         static void Main(string[] args)
         {
-          
-           
+            SolmeVexApiSettings settings = JsonConvert.DeserializeObject<SolmeVexApiSettings>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "SolmeVexApiSettings.json")));
+            new ReadMarksheet(settings.MarksheetSourceFolder, settings.MarksheetProcessedFolder).InsertIntoMarksheetTable(args[0]);
             Console.Read();
         }
     }
