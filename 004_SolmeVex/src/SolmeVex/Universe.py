@@ -184,18 +184,17 @@ class Universe:
         folder = self._profile(profiletype, profileReferences, profileid)
         return _json_list(sorted([Path.GetFileName(f) for f in Directory.GetFiles(folder)]))
 
-    def _new_set(self, profiletype, profileReferences, profileid, name, lines):
-        folder = self.CreateProfile(profiletype, profileReferences, profileid)
-        path = folder + "/" + name + ".txt"
+    def _new_set(self, profiletype, profileReferences, profileid, name):
+        path = self.CreateProfile(profiletype, profileReferences, profileid) + "/" + name + ".txt"
         if not File.Exists(path):
-            _write_lines(path, lines)
+            File.WriteAllText(path, "")
         return path
 
     def CreateQuestionSet(self, profiletype, profileReferences, profileid, name):
-        return self._new_set(profiletype, profileReferences, profileid, name, [])
+        return self._new_set(profiletype, profileReferences, profileid, name)
 
     def CreateAnswerSheet(self, profiletype, profileReferences, profileid, name):
-        return self._new_set(profiletype, profileReferences, profileid, name, [])
+        return self._new_set(profiletype, profileReferences, profileid, name)
 
     def AddQuestion(self, profiletype, profileReferences, profileid, setfile, docno):
         records = _question_records(Path.Combine(self.spath, docno))
