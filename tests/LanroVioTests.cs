@@ -93,6 +93,18 @@ namespace PelraNia.Tests
         }
 
         [Fact]
+        public void CipherVaultLeavesNoHandleOnItsFile()
+        {
+            VaultSqliteCipher vault = MakeCipherVault();
+
+            vault.AddOrUpdateProperty("Colour", "blue", Password);
+            vault.GetPropertyValue("Colour", Password);
+            SqliteConnection.ClearAllPools();
+
+            Assert.DoesNotContain(CipherFile, Directory.GetFiles("/proc/self/fd").Select(fd => new FileInfo(fd).LinkTarget));
+        }
+
+        [Fact]
         public void BothVaultsReportAnInvalidOwner()
         {
             MakeCryptoVault();

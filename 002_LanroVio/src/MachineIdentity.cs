@@ -28,7 +28,7 @@ namespace LanroVio
             foreach (ManagementObject mo in queryCollection)
             {
                 if(mac==String.Empty)
-                    mac = mo["MacAddress"].ToString();
+                    mac = mo["MacAddress"]?.ToString() ?? String.Empty;
                 mo.Dispose();
             }
             mac = mac.Replace(":", "");

@@ -65,11 +65,11 @@ namespace LanroVio
             };
 
 
-            SqliteConnection conn = new SqliteConnection(sb.ToString());
+            using SqliteConnection conn = new SqliteConnection(sb.ToString());
 
             conn.Open();
 
-            SqliteCommand command = new SqliteCommand(sql, conn);
+            using SqliteCommand command = new SqliteCommand(sql, conn);
             command.Parameters.AddWithValue("@name", PropertyName);
             command.CommandTimeout = 0;
             try
@@ -118,11 +118,11 @@ namespace LanroVio
                 };
 
 
-                SqliteConnection conn = new SqliteConnection(sb.ToString());
+                using SqliteConnection conn = new SqliteConnection(sb.ToString());
 
                 conn.Open();
 
-                var cmd = conn.CreateCommand();
+                using var cmd = conn.CreateCommand();
                 cmd.CommandText = sqlDelete;
                 cmd.Parameters.AddWithValue("@name", PropertyName.Trim());
 
