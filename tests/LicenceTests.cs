@@ -1,6 +1,9 @@
 using System;
 using System.Data.SQLite;
+using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
 using BriviTec;
 using PelraNiaLicenseValidation;
 using SolmeVex;
@@ -14,6 +17,7 @@ namespace PelraNia.Tests
     {
         readonly string _file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "pelrania.db");
         readonly StringWriter _output = new StringWriter();
+        int _port;
 
         public LicenceTests()
         {
@@ -45,8 +49,8 @@ namespace PelraNia.Tests
                     }
                 }
             }
-            var server = new SqlServerStandIn(0, _file);
-            return "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=PelraNia;User ID=sa;Password=any";
+            _port = new SqlServerStandIn(0, _file).Port;
+            return "Data Source=127.0.0.1," + _port + ";Initial Catalog=PelraNia;User ID=sa;Password=any";
         }
 
         long Scalar(string sql)
@@ -91,6 +95,28 @@ namespace PelraNia.Tests
             Record.Exception(() => tables.FlxDocTable_Create_DocTable("QUESTION"));
 
             Assert.Equal(0, Scalar("SELECT COUNT(*) FROM sqlite_master WHERE name GLOB 'DOC_*'"));
+        }
+
+        int OpenConnectionsToTheStandIn()
+        {
+            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections().Count(c => c.RemoteEndPoint.Port == _port && c.State == TcpState.Established);
+        }
+
+        [Fact]
+        public void FlxDocumentsTablesGivesBackTheConnectionsItOpensBeforeTheRefusal()
+        {
+            string cs = Start();
+            var tables = new FlxDocumentsTables(cs, "STANDARD");
+            SqlConnection.ClearPool(new SqlConnection(cs));
+            int open = OpenConnectionsToTheStandIn();
+
+            Assert.IsType<ArgumentException>(Record.Exception(() => tables.FlxDocTable_Create_DocTable("QUESTION")));
+            Assert.IsType<ArgumentException>(Record.Exception(() => tables.FlxDocTable_AddValues("QUESTION")));
+            Assert.IsType<ArgumentException>(Record.Exception(() => tables.FlxDocTable_AddValues_History("QUESTION")));
+            Assert.IsType<ArgumentException>(Record.Exception(() => tables.flxDocTable_PivotSql("SELECT VALUENAME, BALANCE FROM DOCSDETAILS")));
+            SqlConnection.ClearPool(new SqlConnection(cs));
+
+            Assert.InRange(OpenConnectionsToTheStandIn(), 0, open);
         }
 
         [Fact]

@@ -110,13 +110,13 @@ namespace BriviTec
             }
             else if (mydocTableType == flxDocTableTypes.Doc_History_Type)
             {
-                _bdvr.BDVRCommadExecution("CREATE TABLE [DOC_" + SqlName(myDocument) + "_HISTORY](ID INT NOT NULL, DOCNO NVARCHAR(50) NOT NULL, CLIENTCODE NVARCHAR(50) NULL, NAME NVARCHAR(50) NULL, DOCCODE NVARCHAR(50) NULL, YEARCODE NVARCHAR(20) NULL, QUARTERCODE NVARCHAR(20) NULL, MONTHCODE NVARCHAR(20) NULL, WEEKCODE NVARCHAR(20) NULL, DATE DATETIME NULL, PARTICULARS NVARCHAR(200) NULL, PROCESSEDBY NVARCHAR(50) NULL, INTREF NVARCHAR(50) NULL, EXTREF NVARCHAR(50) NULL, OTHERREF NVARCHAR(50) NULL, PROCESSEDDATE DATETIME NULL, BATCH NVARCHAR(20) NULL, COUNTER FLOAT NULL,CREDITPERIOD INT NULL, GLSTATUS NVARCHAR(20) NULL, STATUS NVARCHAR(50) NULL,CLIENTTYPEID NVARCHAR(50) NULL,TYPE NVARCHAR(50) NULL, CLIENTREF1 NVARCHAR(50) NULL, CLIENTREF2 NVARCHAR(50) NULL, CLIENTREF3 NVARCHAR(50) NULL, CLIENTREF4 NVARCHAR(50) NULL, CLIENTREF5 NVARCHAR(50) NULL )");
+                _bdvr.BDVRCommadExecution("CREATE TABLE [DOC_" + SqlName(myDocument) + "_HISTORY](ID INT NULL, DOCNO NVARCHAR(50) NOT NULL, CLIENTCODE NVARCHAR(50) NULL, NAME NVARCHAR(50) NULL, DOCCODE NVARCHAR(50) NULL, YEARCODE NVARCHAR(20) NULL, QUARTERCODE NVARCHAR(20) NULL, MONTHCODE NVARCHAR(20) NULL, WEEKCODE NVARCHAR(20) NULL, DATE DATETIME NULL, PARTICULARS NVARCHAR(200) NULL, PROCESSEDBY NVARCHAR(50) NULL, INTREF NVARCHAR(50) NULL, EXTREF NVARCHAR(50) NULL, OTHERREF NVARCHAR(50) NULL, PROCESSEDDATE DATETIME NULL, BATCH NVARCHAR(20) NULL, COUNTER FLOAT NULL,CREDITPERIOD INT NULL, GLSTATUS NVARCHAR(20) NULL, STATUS NVARCHAR(50) NULL,CLIENTTYPEID NVARCHAR(50) NULL,TYPE NVARCHAR(50) NULL, CLIENTREF1 NVARCHAR(50) NULL, CLIENTREF2 NVARCHAR(50) NULL, CLIENTREF3 NVARCHAR(50) NULL, CLIENTREF4 NVARCHAR(50) NULL, CLIENTREF5 NVARCHAR(50) NULL )");
             }
         }
 
         void flxDocTable_Create_ValueFields(string myDocument, flxDocTableTypes mydocTableType)
         {
-            SqlConnection conn = new SqlConnection(_PelraNiaConnectionString);
+            using SqlConnection conn = new SqlConnection(_PelraNiaConnectionString);
             if (conn.State != ConnectionState.Open)
             {
                 conn.Open();
@@ -125,7 +125,7 @@ namespace BriviTec
             customCommand.CommandTimeout = 0;
 
             string docsetups = "SELECT VALUENAME,VALDATATYPE FROM DOCVALSETUP WHERE DOCCODE='" + SqlText(myDocument) + "'";
-            System.Data.Common.DbDataReader DocSetupsReader = _bdvr.FlxDbDataReader(docsetups);
+            using System.Data.Common.DbDataReader DocSetupsReader = _bdvr.FlxDbDataReader(docsetups);
             if (DocSetupsReader.HasRows)
             {
                 while (DocSetupsReader.Read())
@@ -256,9 +256,10 @@ namespace BriviTec
 
             string myResult = "";            
             string myCommand = "no final result";
+            string myErrors = "";
 
             //Set Connection to pelraNia Compliant Database.
-            SqlConnection conn = new SqlConnection(_PelraNiaConnectionString);
+            using SqlConnection conn = new SqlConnection(_PelraNiaConnectionString);
             if (conn.State != ConnectionState.Open)
             {
                 conn.Open();
@@ -268,7 +269,7 @@ namespace BriviTec
 
             
             string docsetups = "SELECT VALUENAME FROM DOCVALSETUP WHERE DOCCODE='" + SqlText(SelDocCode) + "'";
-            System.Data.Common.DbDataReader DocSetupsReader = _bdvr.FlxDbDataReader(docsetups);
+            using System.Data.Common.DbDataReader DocSetupsReader = _bdvr.FlxDbDataReader(docsetups);
             
             if (DocSetupsReader.HasRows)
             {
@@ -276,7 +277,7 @@ namespace BriviTec
                 {
                     try
                     {
-
+                        myResult = "";
                         string s = (string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"));
                         if (s.ToLower() != "id")
                         {
@@ -294,14 +295,16 @@ namespace BriviTec
                                 myResult = " UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=VALUEDATE FROM DOCSDETAILS WHERE (DOCSDETAILS.VALUENAME ='" + SqlText(s) + "' AND DOCSDETAILS.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
                             }
                         }
-                        _bdvr.BDVRCommadExecution(myResult);                       
+                        string executed = myResult == "" ? "Process Completed" : _bdvr.BDVRCommadExecution(myResult);
+                        myErrors += executed == "Process Completed" ? "" : executed + " ";
                     }
                     catch (Exception ex)
                     {
                        System.Console.WriteLine( ex.Message);                      
+                       myErrors += ex.Message + " ";
                     }
                 }
-                myCommand = "All values were updated";
+                myCommand = myErrors == "" ? "All values were updated" : "Not all values were updated: " + myErrors;
             }
             else
             {
@@ -318,9 +321,10 @@ namespace BriviTec
 
             string myResult = "";
             string myCommand = "no results";
+            string myErrors = "";
 
             //Set Connection to pelraNia Compliant Database.
-            SqlConnection conn = new SqlConnection(_PelraNiaConnectionString);
+            using SqlConnection conn = new SqlConnection(_PelraNiaConnectionString);
             if (conn.State != ConnectionState.Open)
             {
                 conn.Open();
@@ -329,7 +333,7 @@ namespace BriviTec
             customCommand.CommandTimeout = 0;
 
             string docsetups = "SELECT VALUENAME FROM DOCVALSETUP WHERE DOCCODE='" + SqlText(SelDocCode) + "'";
-            System.Data.Common.DbDataReader DocSetupsReader = _bdvr.FlxDbDataReader(docsetups);
+            using System.Data.Common.DbDataReader DocSetupsReader = _bdvr.FlxDbDataReader(docsetups);
             
             if (DocSetupsReader.HasRows)
             {
@@ -338,7 +342,7 @@ namespace BriviTec
 
                     try
                     {
-                        
+                        myResult = "";
                         string s = (string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"));
                         if (s.ToLower() != "id")
                         {
@@ -356,15 +360,17 @@ namespace BriviTec
                             {
                                 myResult = "UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=VALUEDATE FROM DOCSDETAILS WHERE (DOCSDETAILS.VALUENAME ='" + SqlText(s) + "' AND DOCSDETAILS.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
                             }
-                            _bdvr.BDVRCommadExecution(myResult);      
+                            string executed = myResult == "" ? "Process Completed" : _bdvr.BDVRCommadExecution(myResult);
+                            myErrors += executed == "Process Completed" ? "" : executed + " ";
                         }
                     }
                     catch (Exception ex)
                     {
                        System.Console.WriteLine( ex.Message);                       
+                       myErrors += ex.Message + " ";
                     }
                 }
-                myCommand = "All values were updated";
+                myCommand = myErrors == "" ? "All values were updated" : "Not all values were updated: " + myErrors;
             }
             else
             {
@@ -377,7 +383,7 @@ namespace BriviTec
         #region Pivot Method
         public string flxDocTable_PivotSql(string selectSQLstr, string HeadingsColumn = "ValueName",string valueColumn="Balance", string Aggregation="SUM")
         {
-            SqlConnection conn = new SqlConnection(_PelraNiaConnectionString);
+            using SqlConnection conn = new SqlConnection(_PelraNiaConnectionString);
             if (conn.State != ConnectionState.Open)
             {
                 conn.Open();
@@ -386,14 +392,14 @@ namespace BriviTec
             customCommand.CommandTimeout = 0;
 
             string sqlHeadings = selectSQLstr;
-            System.Data.Common.DbDataReader dataReader = _bdvr.FlxDbDataReader(sqlHeadings);
+            using System.Data.Common.DbDataReader dataReader = _bdvr.FlxDbDataReader(sqlHeadings);
             List<string> vNames = new List<string>();
 
             if (dataReader.HasRows)
             {
                 while (dataReader.Read())
                 {
-                    if (!string.IsNullOrEmpty((string)dataReader.GetValue(dataReader.GetOrdinal(HeadingsColumn))))
+                    if (!string.IsNullOrEmpty(dataReader.GetValue(dataReader.GetOrdinal(HeadingsColumn)) as string))
                     {
                         vNames.Add((string)dataReader.GetValue(dataReader.GetOrdinal(HeadingsColumn)));
                     }
@@ -402,6 +408,10 @@ namespace BriviTec
             vNames.Remove("");
 
             List<string> ListNames = vNames.Distinct().ToList();
+            if (ListNames.Count == 0)
+            {
+                return selectSQLstr;
+            }
 
             string pivotsSql = "[" + SqlName(ListNames[0]) + "]";
 

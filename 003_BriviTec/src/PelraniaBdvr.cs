@@ -56,7 +56,7 @@ namespace BriviTec
                     LineInput.TheDocNo = Regex.Replace(LineInput.TheDocNo, @"[/*\.#~,^'?%\$&\\\\!`\\]", "-");
                 }
 
-                SqlConnection _myconnection = new SqlConnection(_PelraNiaConnectionString);
+                using SqlConnection _myconnection = new SqlConnection(_PelraNiaConnectionString);
                 _myconnection.Open();
                 SqlCommand cmd = _myconnection.CreateCommand();
                 cmd.CommandTimeout = 0;
@@ -282,7 +282,7 @@ namespace BriviTec
             string _Sql = "Exec " + UtilityProcedure;
             try
             {
-                SqlConnection _myconnection = new SqlConnection(_PelraNiaConnectionString);
+                using SqlConnection _myconnection = new SqlConnection(_PelraNiaConnectionString);
                 _myconnection.Open();
                 SqlCommand cmd = _myconnection.CreateCommand();
                 cmd.CommandTimeout = 0;
@@ -329,7 +329,7 @@ namespace BriviTec
             string _result = "Process Started";
             try
             {
-                SqlConnection _myconnection = new SqlConnection(_PelraNiaConnectionString);
+                using SqlConnection _myconnection = new SqlConnection(_PelraNiaConnectionString);
                 _myconnection.Open();
                 DbCommand cmd = _myconnection.CreateCommand();
                 cmd.CommandTimeout = 0;
@@ -359,7 +359,7 @@ namespace BriviTec
             SqlCommand cmd = _myconnection.CreateCommand();
             cmd.CommandText = SQLString;
             cmd.CommandTimeout = 0;
-            DbDataReader dr = cmd.ExecuteReader();
+            DbDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
             return dr;
         }
 
@@ -372,7 +372,7 @@ namespace BriviTec
             {
                 while (dr.Read())
                 {
-                    _result = dr.GetDouble(0);
+                    _result = dr.IsDBNull(0) ? 0 : Convert.ToDouble(dr.GetValue(0));
                 }
             }
             else
@@ -392,7 +392,7 @@ namespace BriviTec
             {
                 while (dr.Read())
                 {
-                    _result = dr.GetDouble(0);
+                    _result = dr.IsDBNull(0) ? 0 : Convert.ToDouble(dr.GetValue(0));
                 }
             }
             else
@@ -454,7 +454,7 @@ namespace BriviTec
             {
                 while (dr.Read())
                 {
-                    _result = dr.GetString(0);
+                    _result += dr.GetString(0);
                 }
             }
             else
@@ -553,7 +553,11 @@ namespace BriviTec
         public int DocumentProcess(string ProcessDocNo)
         {
             string _Sql = FindvalueText("doccode", "transdocs", "docno='" + (ProcessDocNo ?? "").Replace("'", "''") + "'");
-            SqlConnection _myconnection = new SqlConnection(_PelraNiaConnectionString);
+            if (_Sql == "" || _Sql == "Not Found")
+            {
+                return 0;
+            }
+            using SqlConnection _myconnection = new SqlConnection(_PelraNiaConnectionString);
             if (_myconnection.State == ConnectionState.Closed)
             {
                 _myconnection.Open();
@@ -619,7 +623,7 @@ namespace BriviTec
                 {
                     while (dr.Read())
                     {
-                        _result = dr.GetDouble(0);
+                        _result = dr.IsDBNull(0) ? 0 : Convert.ToDouble(dr.GetValue(0));
                     }
                 }
                 else
