@@ -164,5 +164,30 @@ namespace PelraNia.Tests
             Assert.Equal(0, Scalar("SELECT COUNT(*) FROM MarksheetReferenceQuestionsResult"));
             Assert.Contains("Invalid License Key NOT-A-KEY", _output.ToString());
         }
+
+        [Fact]
+        public void TheProgramLeavesAnEmptyMarksheetInItsSourceFolderAndGoesOn()
+        {
+            string cs = Start();
+            string folder = Path.GetDirectoryName(_file);
+            string source = Directory.CreateDirectory(Path.Combine(folder, "Marksheets/Source")).FullName;
+            File.WriteAllText(Path.Combine(source, "empty.txt"), "");
+            File.WriteAllLines(Path.Combine(source, "m1.txt"), new[] { "{\"basename\":\"b\"}", "{\"percentagepass\":\"50\"}" });
+            string working = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+
+            try
+            {
+                typeof(ReadMarksheet).Assembly.EntryPoint.Invoke(null, new object[] { new[] { cs } });
+            }
+            finally
+            {
+                Environment.CurrentDirectory = working;
+            }
+
+            Assert.Equal(new[] { Path.Combine(source, "empty.txt") }, Directory.GetFiles(source));
+            Assert.True(File.Exists(Path.Combine(folder, "Marksheets/Processed/m1.txt")));
+            Assert.Contains("Update Utility", File.ReadAllText(Directory.GetFiles(folder, "*_InsertIntoMarksheetTable.txt").Single()));
+        }
     }
 }

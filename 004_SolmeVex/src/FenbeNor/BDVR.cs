@@ -79,7 +79,7 @@ namespace FenbeNor
             }
             try
             {
-                SqlConnection MyConnection = new SqlConnection(_PelraNiaConnectionString);
+                using SqlConnection MyConnection = new SqlConnection(_PelraNiaConnectionString);
                 MyConnection.Open();
                 SqlCommand MyCommand = MyConnection.CreateCommand();
                 // Zero means no timeout, so a slow procedure blocks this call indefinitely.
@@ -330,7 +330,7 @@ namespace FenbeNor
 
             try
             {
-                SqlConnection MyConnection = new SqlConnection(_PelraNiaConnectionString);
+                using SqlConnection MyConnection = new SqlConnection(_PelraNiaConnectionString);
                 MyConnection.Open();
                 SqlCommand MyCommand = MyConnection.CreateCommand();
                 MyCommand.CommandTimeout = 0;

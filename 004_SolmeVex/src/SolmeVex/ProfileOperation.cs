@@ -194,7 +194,7 @@ namespace SolmeVex
                 {
                     throw new ArgumentException("The file name must refer to a file inside the profile directory.", nameof(shortfilenamewithext));
                 }
-                publishdirectory.Replace("\\", "/");
+                publishdirectory = publishdirectory.Replace("\\", "/");
                 ret = CopyFileToDirectory(fullfilename, publishdirectory);
 
             }
@@ -213,7 +213,7 @@ namespace SolmeVex
             try
             {
 
-                publishdirectory.Replace("\\", "/");
+                publishdirectory = publishdirectory.Replace("\\", "/");
                 string fullfilename = publishdirectory + "/" + shortfilenamewithext;
                 if (!IsWithinDirectory(publishdirectory, fullfilename))
                 {

@@ -152,9 +152,9 @@ namespace SolmeVex {
 
 
         /// <summary>
-        /// Inserts a row per question for each file in the source folder, moves each file to the
-        /// processed folder, then runs the marksheet update utility once, even when the source
-        /// folder is missing.
+        /// Inserts a row per question for each file in the source folder, moves each file that
+        /// can be read to the processed folder, then runs the marksheet update utility once, even
+        /// when the source folder is missing.
         /// </summary>
         public void InsertIntoMarksheetTable(string BDVRConnectionString)
         {
@@ -176,7 +176,17 @@ namespace SolmeVex {
                     foreach (string file in files)
                     {
                         intNumberFiles = intNumberFiles + 1;
-                        var marksheetresults = QuestionFileData(file);
+                        MarksheetReferenceQuestionsResult marksheetresults;
+                        try
+                        {
+                            marksheetresults = QuestionFileData(file);
+                        }
+                        catch (Exception ex)
+                        {
+                            // A file that can't be read stays in the source folder, and the rest go on.
+                            Log("Error " + file + " " + ex.Message, "Errors");
+                            continue;
+                        }
                         // Stopping at Count - 1 skips the final parsed line, which is the result
                         // line rather than a question; a file with only a reference line gives
                         // Count 0 and no rows.

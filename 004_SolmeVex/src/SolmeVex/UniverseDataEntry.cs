@@ -104,7 +104,7 @@ namespace SolmeVex
 
                 // Single quotes in the profile id are doubled so the id stays inside its SQL
                 // string literal; a null id is sent as an empty string.
-                retVal = _bdvr.FindvalueTextSingleValueProcedure("Exec dbo.flx_utility_UniquizDataBankInfo @MainUtilityParameter='" + (ProfileId ?? "").Replace("'", "''") + "',@PelraNiaUserId='STANDARD'");
+                retVal = _bdvr.FindvalueTextSingleValueProcedure("Exec dbo.flx_utility_UniquizDataBankInfo @MainUtilityParameter='" + (ProfileId ?? "").Replace("'", "''") + "',@PelraNiaUserId='" + (_PelraNiaUserId ?? "").Replace("'", "''") + "'");
 
             }
             catch (Exception ex)
