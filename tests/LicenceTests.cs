@@ -130,6 +130,21 @@ namespace PelraNia.Tests
             Assert.Equal(8, result.Split("Format of the initialization string does not conform to specification").Length - 1);
         }
 
+        /// <summary>Runs Main with the connection string; SolmeVexApiSettings.json names Marksheets/Source and Marksheets/Processed in the working folder.</summary>
+        void RunTheProgramInTheDatabaseFolder(string cs)
+        {
+            string working = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetDirectoryName(_file);
+            try
+            {
+                typeof(ReadMarksheet).Assembly.EntryPoint.Invoke(null, new object[] { new[] { cs } });
+            }
+            finally
+            {
+                Environment.CurrentDirectory = working;
+            }
+        }
+
         [Fact]
         public void TheProgramMovesEachMarksheetOfItsSettingsFoldersAndInsertsNoRowBehindTheLicence()
         {
@@ -139,24 +154,14 @@ namespace PelraNia.Tests
                 conn.Open();
                 new SQLiteCommand("CREATE TABLE MarksheetReferenceQuestionsResult (Basename TEXT, Docno TEXT)", conn).ExecuteNonQuery();
             }
-            // SolmeVexApiSettings.json names Marksheets/Source and Marksheets/Processed in the working folder.
-            string working = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = Path.GetDirectoryName(_file);
-            string source = Directory.CreateDirectory("Marksheets/Source").FullName;
-            string processed = Directory.CreateDirectory("Marksheets/Processed").FullName;
+            string source = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(_file), "Marksheets/Source")).FullName;
+            string processed = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(_file), "Marksheets/Processed")).FullName;
             string[] marksheet = { "{\"basename\":\"b\"}", "{\"docno\":\"Q1\",\"result\":\"PASS\"}", "{\"docno\":\"Q2\",\"result\":\"FAIL\"}", "{\"percentagepass\":\"50\"}" };
             File.WriteAllLines(Path.Combine(source, "m1.txt"), marksheet);
             File.WriteAllLines(Path.Combine(source, "m2.txt"), marksheet);
             File.WriteAllText(Path.Combine(processed, "m1.txt"), "an older m1");
 
-            try
-            {
-                typeof(ReadMarksheet).Assembly.EntryPoint.Invoke(null, new object[] { new[] { cs } });
-            }
-            finally
-            {
-                Environment.CurrentDirectory = working;
-            }
+            RunTheProgramInTheDatabaseFolder(cs);
 
             Assert.Empty(Directory.GetFiles(source));
             Assert.Equal(marksheet, File.ReadAllLines(Path.Combine(processed, "m1.txt")));
@@ -173,17 +178,8 @@ namespace PelraNia.Tests
             string source = Directory.CreateDirectory(Path.Combine(folder, "Marksheets/Source")).FullName;
             File.WriteAllText(Path.Combine(source, "empty.txt"), "");
             File.WriteAllLines(Path.Combine(source, "m1.txt"), new[] { "{\"basename\":\"b\"}", "{\"percentagepass\":\"50\"}" });
-            string working = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = folder;
 
-            try
-            {
-                typeof(ReadMarksheet).Assembly.EntryPoint.Invoke(null, new object[] { new[] { cs } });
-            }
-            finally
-            {
-                Environment.CurrentDirectory = working;
-            }
+            RunTheProgramInTheDatabaseFolder(cs);
 
             Assert.Equal(new[] { Path.Combine(source, "empty.txt") }, Directory.GetFiles(source));
             Assert.True(File.Exists(Path.Combine(folder, "Marksheets/Processed/m1.txt")));
