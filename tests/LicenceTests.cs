@@ -80,7 +80,7 @@ namespace PelraNia.Tests
         [Fact]
         public void PelraniaBdvrRefusesCommandsBehindTheLicence()
         {
-            string result = new PelraniaBdvr(Start(), "STANDARD").BDVRCommadExecution("CREATE TABLE BEHIND (A INT)");
+            string result = new PelraniaBdvr(Start(), "STANDARD").BDVRCommandExecution("CREATE TABLE BEHIND (A INT)");
 
             Assert.EndsWith("[CREATE TABLE BEHIND (A INT)]", result);
             Assert.Contains("Your PelraNia License Failed the test", _output.ToString());

@@ -118,9 +118,9 @@ namespace PelraNia.Tests
             Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), marks.Result.date);
 
             string published = _base + "/Universe/published/science";
-            Assert.Equal(published + "/set1.txt", profile.Punblish("set1.txt", published));
+            Assert.Equal(published + "/set1.txt", profile.Publish("set1.txt", published));
             Assert.Equal(new[] { "Q1", "Q2" }, _universe.GetPublishedFilesContent(published)[1].QuestionList.Select(q => q.Docno));
-            profile.Unpunblish("set1.txt", published);
+            profile.Unpublish("set1.txt", published);
             Assert.False(File.Exists(published + "/set1.txt"));
         }
 
@@ -133,7 +133,7 @@ namespace PelraNia.Tests
             Assert.Contains("Q404", profile.AddQuestion("set1.txt", "Q404"));
             Assert.Empty(File.ReadAllLines(set));
             Assert.Equal("The file name must refer to a file inside the profile directory. (Parameter 'shortfilenamewithext')",
-                profile.Punblish("../../../secret.txt", _base + "/Universe/published"));
+                profile.Publish("../../../secret.txt", _base + "/Universe/published"));
         }
     }
 }

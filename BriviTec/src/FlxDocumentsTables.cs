@@ -26,22 +26,22 @@ namespace BriviTec
         
         #region FlxClassInitiation 
 
-        public FlxDocumentsTables(string PelraNiaConnectionString, string PelraNiaUSerId = "STANDARD")
+        public FlxDocumentsTables(string PelraNiaConnectionString, string PelraNiaUserId = "STANDARD")
         {
             _PelraNiaConnectionString = PelraNiaConnectionString;
-            _PelraNiaUserId = PelraNiaUSerId;
-            PelraniaBdvr NewMyDb = new PelraniaBdvr(PelraNiaConnectionString, PelraNiaUSerId);
+            _PelraNiaUserId = PelraNiaUserId;
+            PelraniaBdvr NewMyDb = new PelraniaBdvr(PelraNiaConnectionString, PelraNiaUserId);
             _bdvr = NewMyDb;
            
         }
 
-         public FlxDocumentsTables(string PelraNiaConnectionString, string PelraNiaUSerId = "STANDARD", string WebUserId = null, string PelraNiaAPIToken=null)
+         public FlxDocumentsTables(string PelraNiaConnectionString, string PelraNiaUserId = "STANDARD", string WebUserId = null, string PelraNiaAPIToken=null)
         {
             _PelraNiaConnectionString = PelraNiaConnectionString;
-            _PelraNiaUserId = PelraNiaUSerId;
+            _PelraNiaUserId = PelraNiaUserId;
             _WebUserId = WebUserId;
             _PelraNiaAPIToken = PelraNiaAPIToken;
-            PelraniaBdvr NewMyDb = new PelraniaBdvr(PelraNiaConnectionString, PelraNiaUSerId);
+            PelraniaBdvr NewMyDb = new PelraniaBdvr(PelraNiaConnectionString, PelraNiaUserId);
             _bdvr = NewMyDb;
         }
        
@@ -101,16 +101,16 @@ namespace BriviTec
         {
             if (mydocTableType == flxDocTableTypes.Doc_Table_Type)
             {             
-            _bdvr.BDVRCommadExecution("CREATE TABLE [DOC_" + SqlName(myDocument) + "](ID INT IDENTITY(1,1) NOT NULL, DOCNO NVARCHAR(50) NOT NULL, CLIENTCODE NVARCHAR(50) NULL, NAME NVARCHAR(50) NULL, DOCCODE NVARCHAR(50) NULL, YEARCODE NVARCHAR(20) NULL, QUARTERCODE NVARCHAR(20) NULL, MONTHCODE NVARCHAR(20) NULL, WEEKCODE NVARCHAR(20) NULL, DATE DATETIME NULL, PARTICULARS NVARCHAR(200) NULL, PROCESSEDBY NVARCHAR(50) NULL, INTREF NVARCHAR(50) NULL, EXTREF NVARCHAR(50) NULL, OTHERREF NVARCHAR(50) NULL, PROCESSEDDATE DATETIME NULL, BATCH NVARCHAR(20) NULL, COUNTER FLOAT NULL,CREDITPERIOD INT NULL, GLSTATUS NVARCHAR(20) NULL, STATUS NVARCHAR(50) NULL,CLIENTTYPEID NVARCHAR(50) NULL,TYPE NVARCHAR(50) NULL, CLIENTREF1 NVARCHAR(50) NULL, CLIENTREF2 NVARCHAR(50) NULL, CLIENTREF3 NVARCHAR(50) NULL, CLIENTREF4 NVARCHAR(50) NULL, CLIENTREF5 NVARCHAR(50) NULL PRIMARY KEY (DOCNO))");
+            _bdvr.BDVRCommandExecution("CREATE TABLE [DOC_" + SqlName(myDocument) + "](ID INT IDENTITY(1,1) NOT NULL, DOCNO NVARCHAR(50) NOT NULL, CLIENTCODE NVARCHAR(50) NULL, NAME NVARCHAR(50) NULL, DOCCODE NVARCHAR(50) NULL, YEARCODE NVARCHAR(20) NULL, QUARTERCODE NVARCHAR(20) NULL, MONTHCODE NVARCHAR(20) NULL, WEEKCODE NVARCHAR(20) NULL, DATE DATETIME NULL, PARTICULARS NVARCHAR(200) NULL, PROCESSEDBY NVARCHAR(50) NULL, INTREF NVARCHAR(50) NULL, EXTREF NVARCHAR(50) NULL, OTHERREF NVARCHAR(50) NULL, PROCESSEDDATE DATETIME NULL, BATCH NVARCHAR(20) NULL, COUNTER FLOAT NULL,CREDITPERIOD INT NULL, GLSTATUS NVARCHAR(20) NULL, STATUS NVARCHAR(50) NULL,CLIENTTYPEID NVARCHAR(50) NULL,TYPE NVARCHAR(50) NULL, CLIENTREF1 NVARCHAR(50) NULL, CLIENTREF2 NVARCHAR(50) NULL, CLIENTREF3 NVARCHAR(50) NULL, CLIENTREF4 NVARCHAR(50) NULL, CLIENTREF5 NVARCHAR(50) NULL PRIMARY KEY (DOCNO))");
             
             }
             else if (mydocTableType == flxDocTableTypes.Doc_Annex_Type)
             {
-                _bdvr.BDVRCommadExecution("CREATE TABLE [DOC_" + SqlName(myDocument) + "_ANNEX] (YEARCODE NVARCHAR(20) NULL, QUARTERCODE NVARCHAR(20) NULL, MONTHCODE NVARCHAR(20) NULL, WEEKCODE NVARCHAR(20) NULL, DOCCODE NVARCHAR(50) NULL, DATE DATETIME NULL, DOCNO NVARCHAR(50) NOT NULL, CLIENTCODE NVARCHAR(50) NULL, NAME NVARCHAR(50) NULL, INTREF NVARCHAR(50) NULL, EXTREF NVARCHAR(50) NULL, OTHERREF NVARCHAR(50) NULL, PARTICULARS NVARCHAR(200) NULL, PROCESSEDBY NVARCHAR(50) NULL, AUTHORISEDBY NVARCHAR(50) NULL, APPROVEDBY NVARCHAR(50) NULL, PROCESSEDDATE DATETIME NULL, AUTHORISEDDATE DATETIME NULL, APPROVEDDATE DATETIME NULL,CREDITPERIOD INT NULL, BATCH NVARCHAR(20) NULL,STATUS NVARCHAR(50) NULL,GLSTATUS NVARCHAR(20) NULL, CLIENTREF1 NVARCHAR(50) NULL,CLIENTREF2 NVARCHAR(50) NULL, CLIENTREF3 NVARCHAR(50) NULL,CLIENTREF4 NVARCHAR(50) NULL, CLIENTREF5 NVARCHAR(50) NULL,COUNTER INT NULL PRIMARY KEY (DOCNO))");
+                _bdvr.BDVRCommandExecution("CREATE TABLE [DOC_" + SqlName(myDocument) + "_ANNEX] (YEARCODE NVARCHAR(20) NULL, QUARTERCODE NVARCHAR(20) NULL, MONTHCODE NVARCHAR(20) NULL, WEEKCODE NVARCHAR(20) NULL, DOCCODE NVARCHAR(50) NULL, DATE DATETIME NULL, DOCNO NVARCHAR(50) NOT NULL, CLIENTCODE NVARCHAR(50) NULL, NAME NVARCHAR(50) NULL, INTREF NVARCHAR(50) NULL, EXTREF NVARCHAR(50) NULL, OTHERREF NVARCHAR(50) NULL, PARTICULARS NVARCHAR(200) NULL, PROCESSEDBY NVARCHAR(50) NULL, AUTHORISEDBY NVARCHAR(50) NULL, APPROVEDBY NVARCHAR(50) NULL, PROCESSEDDATE DATETIME NULL, AUTHORISEDDATE DATETIME NULL, APPROVEDDATE DATETIME NULL,CREDITPERIOD INT NULL, BATCH NVARCHAR(20) NULL,STATUS NVARCHAR(50) NULL,GLSTATUS NVARCHAR(20) NULL, CLIENTREF1 NVARCHAR(50) NULL,CLIENTREF2 NVARCHAR(50) NULL, CLIENTREF3 NVARCHAR(50) NULL,CLIENTREF4 NVARCHAR(50) NULL, CLIENTREF5 NVARCHAR(50) NULL,COUNTER INT NULL PRIMARY KEY (DOCNO))");
             }
             else if (mydocTableType == flxDocTableTypes.Doc_History_Type)
             {
-                _bdvr.BDVRCommadExecution("CREATE TABLE [DOC_" + SqlName(myDocument) + "_HISTORY](ID INT NULL, DOCNO NVARCHAR(50) NOT NULL, CLIENTCODE NVARCHAR(50) NULL, NAME NVARCHAR(50) NULL, DOCCODE NVARCHAR(50) NULL, YEARCODE NVARCHAR(20) NULL, QUARTERCODE NVARCHAR(20) NULL, MONTHCODE NVARCHAR(20) NULL, WEEKCODE NVARCHAR(20) NULL, DATE DATETIME NULL, PARTICULARS NVARCHAR(200) NULL, PROCESSEDBY NVARCHAR(50) NULL, INTREF NVARCHAR(50) NULL, EXTREF NVARCHAR(50) NULL, OTHERREF NVARCHAR(50) NULL, PROCESSEDDATE DATETIME NULL, BATCH NVARCHAR(20) NULL, COUNTER FLOAT NULL,CREDITPERIOD INT NULL, GLSTATUS NVARCHAR(20) NULL, STATUS NVARCHAR(50) NULL,CLIENTTYPEID NVARCHAR(50) NULL,TYPE NVARCHAR(50) NULL, CLIENTREF1 NVARCHAR(50) NULL, CLIENTREF2 NVARCHAR(50) NULL, CLIENTREF3 NVARCHAR(50) NULL, CLIENTREF4 NVARCHAR(50) NULL, CLIENTREF5 NVARCHAR(50) NULL )");
+                _bdvr.BDVRCommandExecution("CREATE TABLE [DOC_" + SqlName(myDocument) + "_HISTORY](ID INT NULL, DOCNO NVARCHAR(50) NOT NULL, CLIENTCODE NVARCHAR(50) NULL, NAME NVARCHAR(50) NULL, DOCCODE NVARCHAR(50) NULL, YEARCODE NVARCHAR(20) NULL, QUARTERCODE NVARCHAR(20) NULL, MONTHCODE NVARCHAR(20) NULL, WEEKCODE NVARCHAR(20) NULL, DATE DATETIME NULL, PARTICULARS NVARCHAR(200) NULL, PROCESSEDBY NVARCHAR(50) NULL, INTREF NVARCHAR(50) NULL, EXTREF NVARCHAR(50) NULL, OTHERREF NVARCHAR(50) NULL, PROCESSEDDATE DATETIME NULL, BATCH NVARCHAR(20) NULL, COUNTER FLOAT NULL,CREDITPERIOD INT NULL, GLSTATUS NVARCHAR(20) NULL, STATUS NVARCHAR(50) NULL,CLIENTTYPEID NVARCHAR(50) NULL,TYPE NVARCHAR(50) NULL, CLIENTREF1 NVARCHAR(50) NULL, CLIENTREF2 NVARCHAR(50) NULL, CLIENTREF3 NVARCHAR(50) NULL, CLIENTREF4 NVARCHAR(50) NULL, CLIENTREF5 NVARCHAR(50) NULL )");
             }
         }
 
@@ -132,15 +132,15 @@ namespace BriviTec
                 {
                     if (mydocTableType == flxDocTableTypes.Doc_History_Type)
                     {
-                        _bdvr.BDVRCommadExecution("ALTER TABLE [DOC_" + SqlName(myDocument) + "_HISTORY] ADD [" + SqlName((string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"))) + "]  " + (string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALDATATYPE")));
+                        _bdvr.BDVRCommandExecution("ALTER TABLE [DOC_" + SqlName(myDocument) + "_HISTORY] ADD [" + SqlName((string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"))) + "]  " + (string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALDATATYPE")));
                     }
                     if (mydocTableType == flxDocTableTypes.Doc_Annex_Type)
                     {
-                        _bdvr.BDVRCommadExecution("ALTER TABLE [DOC_" + SqlName(myDocument) + "_ANNEX] ADD [" + SqlName((string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"))) + "]  " + (string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALDATATYPE")));
+                        _bdvr.BDVRCommandExecution("ALTER TABLE [DOC_" + SqlName(myDocument) + "_ANNEX] ADD [" + SqlName((string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"))) + "]  " + (string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALDATATYPE")));
                     }
                     if (mydocTableType == flxDocTableTypes.Doc_Table_Type)
                     {
-                        _bdvr.BDVRCommadExecution("ALTER TABLE [DOC_" + SqlName(myDocument) + "] ADD [" + SqlName((string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"))) + "]  " + (string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALDATATYPE")));
+                        _bdvr.BDVRCommandExecution("ALTER TABLE [DOC_" + SqlName(myDocument) + "] ADD [" + SqlName((string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"))) + "]  " + (string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALDATATYPE")));
                     }                    
                 }
             }
@@ -150,22 +150,22 @@ namespace BriviTec
         {
             //Additional Fields for RulesReporting
             string historyTable = "[DOC_" + SqlName(myDocument) + "_HISTORY]";
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD RANKCODE NVARCHAR(50)");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD RANK BIGINT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD OUTOF BIGINT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD AGGREGATE_VALUE FLOAT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD AGGREGATE_VALUE2 FLOAT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD N_ITEMS FLOAT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD MAX_VALUES FLOAT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD MAX_VALUES2 FLOAT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD MIN_VALUES FLOAT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD MIN_VALUES2 FLOAT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD AVG_VALUES FLOAT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD AVG_VALUES2 FLOAT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD RANK_AVERAGE FLOAT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD RANK_AVERAGE2 FLOAT");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD RANK_DESCRIPTION NVARCHAR(100)");
-            _bdvr.BDVRCommadExecution("ALTER TABLE " + historyTable + " ADD RECORDPK INT IDENTITY(1,1)");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD RANKCODE NVARCHAR(50)");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD RANK BIGINT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD OUTOF BIGINT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD AGGREGATE_VALUE FLOAT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD AGGREGATE_VALUE2 FLOAT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD N_ITEMS FLOAT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD MAX_VALUES FLOAT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD MAX_VALUES2 FLOAT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD MIN_VALUES FLOAT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD MIN_VALUES2 FLOAT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD AVG_VALUES FLOAT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD AVG_VALUES2 FLOAT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD RANK_AVERAGE FLOAT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD RANK_AVERAGE2 FLOAT");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD RANK_DESCRIPTION NVARCHAR(100)");
+            _bdvr.BDVRCommandExecution("ALTER TABLE " + historyTable + " ADD RECORDPK INT IDENTITY(1,1)");
         }
         
         public void FlxDocTable_Create_DocTable(string ForDocumentCode)
@@ -193,7 +193,7 @@ namespace BriviTec
         public void FlxDropAnyTable(string dropTableName)
         {
             string sql = "IF  EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[" + SqlText(SqlName(dropTableName)) + "]') AND type in (N'U'))" + "  DROP TABLE [" + SqlName(dropTableName) + "]";
-            _bdvr.BDVRCommadExecution(sql);
+            _bdvr.BDVRCommandExecution(sql);
         }
 
         /// <summary>
@@ -203,27 +203,27 @@ namespace BriviTec
         public void TruncateAnyTable(string dropTableName)
         {
             string sql = "IF  EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[" + SqlText(SqlName(dropTableName)) + "]') AND type in (N'U'))" + "  TRUNCATE TABLE [" + SqlName(dropTableName) + "]";
-            _bdvr.BDVRCommadExecution(sql);
+            _bdvr.BDVRCommandExecution(sql);
         }
 
         public void FlxDocTable_AddDocuments(string SelDocCode, string BdvrWhereClause = "Example BATCH='XXX'")
         {
             string DocTableName = "[Doc_" + SqlName(SelDocCode) + "]";
             //Clear the rows matching the condition from the Table.
-            _bdvr.BDVRCommadExecution("DELETE FROM  " + DocTableName + " WHERE " + BdvrWhereClause);
+            _bdvr.BDVRCommandExecution("DELETE FROM  " + DocTableName + " WHERE " + BdvrWhereClause);
                        
             string MyDataTransferQuery = "INSERT INTO " + DocTableName + " (DOCNO,BATCH,YEARCODE,QUARTERCODE,MONTHCODE,WEEKCODE,CLIENTCODE,DATE,PARTICULARS,PROCESSEDBY,PROCESSEDDATE,COUNTER,INTREF,EXTREF,OTHERREF, CLIENTREF1,CLIENTREF2,CLIENTREF3,CLIENTREF4,CLIENTREF5,GLSTATUS,DOCCODE) SELECT DOCNO,BATCH,YEARCODE,QUARTERCODE,MONTHCODE,WEEKCODE,CLIENTCODE,DATE,PARTICULARS,PROCESSEDBY,PROCESSEDDATE,1 AS COUNTER,INTREF,EXTREF,OTHERREF, CLIENTREF1,CLIENTREF2,CLIENTREF3,CLIENTREF4,CLIENTREF5,GLSTATUS,DOCCODE FROM TRANSDOCS  WHERE " + BdvrWhereClause + "";
-            _bdvr.BDVRCommadExecution(MyDataTransferQuery);
+            _bdvr.BDVRCommandExecution(MyDataTransferQuery);
         }
 
         public void FlxDocTable_UpdateRegisterItems(string SelDocCode)
         {
             string myDocTable = "[Doc_" + SqlName(SelDocCode) + "]";
                 
-            _bdvr.BDVRCommadExecution("UPDATE " + myDocTable + " SET NAME = CLIENTS.NAME FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
-            _bdvr.BDVRCommadExecution("UPDATE " + myDocTable + " SET STATUS = CLIENTS.STATUS FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
-            _bdvr.BDVRCommadExecution("UPDATE " + myDocTable + " SET CLIENTTYPEID = CLIENTS.CLIENTTYPEID FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
-            _bdvr.BDVRCommadExecution("UPDATE " + myDocTable + " SET TYPE = CLIENTS.TYPE FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
+            _bdvr.BDVRCommandExecution("UPDATE " + myDocTable + " SET NAME = CLIENTS.NAME FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
+            _bdvr.BDVRCommandExecution("UPDATE " + myDocTable + " SET STATUS = CLIENTS.STATUS FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
+            _bdvr.BDVRCommandExecution("UPDATE " + myDocTable + " SET CLIENTTYPEID = CLIENTS.CLIENTTYPEID FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
+            _bdvr.BDVRCommandExecution("UPDATE " + myDocTable + " SET TYPE = CLIENTS.TYPE FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
         }
 
         public void FlxDocTable_AddDocuments_History(string SelDocCode, string BdvrWhereClause = "Example BATCH='XXX'")
@@ -231,20 +231,20 @@ namespace BriviTec
             string DocTableName = "[Doc_" + SqlName(SelDocCode) + "_History]";
 
             //Clear the rows matching the condition from the Table.
-            _bdvr.BDVRCommadExecution("DELETE FROM  " + DocTableName + " WHERE " + BdvrWhereClause);
+            _bdvr.BDVRCommandExecution("DELETE FROM  " + DocTableName + " WHERE " + BdvrWhereClause);
 
             string MyDataTransferQuery = "INSERT INTO " + DocTableName + " (DOCNO,BATCH,YEARCODE,QUARTERCODE,MONTHCODE,WEEKCODE,CLIENTCODE,DATE,PARTICULARS,PROCESSEDBY,PROCESSEDDATE,COUNTER,INTREF,EXTREF,OTHERREF, CLIENTREF1,CLIENTREF2,CLIENTREF3,CLIENTREF4,CLIENTREF5,GLSTATUS,DOCCODE) SELECT DOCNO,BATCH,YEARCODE,QUARTERCODE,MONTHCODE,WEEKCODE,CLIENTCODE,DATE,PARTICULARS,PROCESSEDBY,PROCESSEDDATE,1 AS COUNTER,INTREF,EXTREF,OTHERREF, CLIENTREF1,CLIENTREF2,CLIENTREF3,CLIENTREF4,CLIENTREF5,GLSTATUS,DOCCODE FROM TRANSDOCS  WHERE " + BdvrWhereClause + "";
-            _bdvr.BDVRCommadExecution(MyDataTransferQuery);
+            _bdvr.BDVRCommandExecution(MyDataTransferQuery);
         }
 
         public void FlxDocTable_AddDocuments_History_UpdateRegisterItems(string SelDocCode)
         {
             string myDocTable = "[Doc_" + SqlName(SelDocCode) + "_History]";
 
-            _bdvr.BDVRCommadExecution("UPDATE " + myDocTable + " SET NAME = CLIENTS.NAME FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
-            _bdvr.BDVRCommadExecution("UPDATE " + myDocTable + " SET STATUS = CLIENTS.STATUS FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
-            _bdvr.BDVRCommadExecution("UPDATE " + myDocTable + " SET CLIENTTYPEID = CLIENTS.CLIENTTYPEID FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
-            _bdvr.BDVRCommadExecution("UPDATE " + myDocTable + " SET TYPE = CLIENTS.TYPE FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
+            _bdvr.BDVRCommandExecution("UPDATE " + myDocTable + " SET NAME = CLIENTS.NAME FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
+            _bdvr.BDVRCommandExecution("UPDATE " + myDocTable + " SET STATUS = CLIENTS.STATUS FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
+            _bdvr.BDVRCommandExecution("UPDATE " + myDocTable + " SET CLIENTTYPEID = CLIENTS.CLIENTTYPEID FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
+            _bdvr.BDVRCommandExecution("UPDATE " + myDocTable + " SET TYPE = CLIENTS.TYPE FROM CLIENTS WHERE " + myDocTable + ".CLIENTCODE = CLIENTS.CLIENTCODE");
         }
         
 
@@ -254,8 +254,8 @@ namespace BriviTec
             string myDocTable = "[Doc_" + SqlName(SelDocCode) + "]";
 
 
-            string myResult = "";            
-            string myCommand = "no final result";
+            string myCommand = "";            
+            string myResult = "no final result";
             string myErrors = "";
 
             //Set Connection to pelraNia Compliant Database.
@@ -277,25 +277,25 @@ namespace BriviTec
                 {
                     try
                     {
-                        myResult = "";
+                        myCommand = "";
                         string s = (string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"));
                         if (s.ToLower() != "id")
                         {
 
                             if (flxDocTableFieldType(SelDocCode, s) == flxDocTableFieldTypes.Value_Field_Number)
                             {
-                                myResult = " UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=SingleActDocValue.BALANCE FROM SingleActDocValue WHERE (SingleActDocValue.VALUENAME ='" + SqlText(s) + "' AND SingleActDocValue.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
+                                myCommand = " UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=SingleActDocValue.BALANCE FROM SingleActDocValue WHERE (SingleActDocValue.VALUENAME ='" + SqlText(s) + "' AND SingleActDocValue.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
                             }
                             if (flxDocTableFieldType(SelDocCode, s) == flxDocTableFieldTypes.VAlue_Field_Text)
                             {                                                      
-                                myResult = " UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=VALUETEXT FROM DOCSDETAILS WHERE (DOCSDETAILS.VALUENAME ='" + SqlText(s) + "' AND DOCSDETAILS.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
+                                myCommand = " UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=VALUETEXT FROM DOCSDETAILS WHERE (DOCSDETAILS.VALUENAME ='" + SqlText(s) + "' AND DOCSDETAILS.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
                             }
                             if (flxDocTableFieldType(SelDocCode, s) == flxDocTableFieldTypes.Value_Field_Date)
                             {
-                                myResult = " UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=VALUEDATE FROM DOCSDETAILS WHERE (DOCSDETAILS.VALUENAME ='" + SqlText(s) + "' AND DOCSDETAILS.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
+                                myCommand = " UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=VALUEDATE FROM DOCSDETAILS WHERE (DOCSDETAILS.VALUENAME ='" + SqlText(s) + "' AND DOCSDETAILS.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
                             }
                         }
-                        string executed = myResult == "" ? "Process Completed" : _bdvr.BDVRCommadExecution(myResult);
+                        string executed = myCommand == "" ? "Process Completed" : _bdvr.BDVRCommandExecution(myCommand);
                         myErrors += executed == "Process Completed" ? "" : executed + " ";
                     }
                     catch (Exception ex)
@@ -304,13 +304,13 @@ namespace BriviTec
                        myErrors += ex.Message + " ";
                     }
                 }
-                myCommand = myErrors == "" ? "All values were updated" : "Not all values were updated: " + myErrors;
+                myResult = myErrors == "" ? "All values were updated" : "Not all values were updated: " + myErrors;
             }
             else
             {
-                myCommand = "There were no values to update";
+                myResult = "There were no values to update";
             }
-            return myCommand;
+            return myResult;
         }
 
 
@@ -319,8 +319,8 @@ namespace BriviTec
             string myDocTable = "[Doc_" + SqlName(SelDocCode) + "_History]";
 
 
-            string myResult = "";
-            string myCommand = "no results";
+            string myCommand = "";
+            string myResult = "no results";
             string myErrors = "";
 
             //Set Connection to pelraNia Compliant Database.
@@ -342,25 +342,25 @@ namespace BriviTec
 
                     try
                     {
-                        myResult = "";
+                        myCommand = "";
                         string s = (string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"));
                         if (s.ToLower() != "id")
                         {
 
                             if (flxDocTableFieldType(SelDocCode, s) == flxDocTableFieldTypes.Value_Field_Number)
                             {
-                                myResult = "UPDATE " + myDocTable + " SET [" + SqlName((string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"))) + "]=SingleActDocValue.BALANCE FROM SingleActDocValue WHERE (SingleActDocValue.VALUENAME ='" + SqlText(s) + "' AND SingleActDocValue.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
+                                myCommand = "UPDATE " + myDocTable + " SET [" + SqlName((string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"))) + "]=SingleActDocValue.BALANCE FROM SingleActDocValue WHERE (SingleActDocValue.VALUENAME ='" + SqlText(s) + "' AND SingleActDocValue.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
                             }
                             if (flxDocTableFieldType(SelDocCode, s) == flxDocTableFieldTypes.VAlue_Field_Text)
                             {
-                                myResult = "UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=VALUETEXT FROM DOCSDETAILS WHERE (DOCSDETAILS.VALUENAME ='" + SqlText(s) + "' AND DOCSDETAILS.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
+                                myCommand = "UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=VALUETEXT FROM DOCSDETAILS WHERE (DOCSDETAILS.VALUENAME ='" + SqlText(s) + "' AND DOCSDETAILS.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
                             }
 
                             if (flxDocTableFieldType(SelDocCode, s) == flxDocTableFieldTypes.Value_Field_Date)
                             {
-                                myResult = "UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=VALUEDATE FROM DOCSDETAILS WHERE (DOCSDETAILS.VALUENAME ='" + SqlText(s) + "' AND DOCSDETAILS.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
+                                myCommand = "UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=VALUEDATE FROM DOCSDETAILS WHERE (DOCSDETAILS.VALUENAME ='" + SqlText(s) + "' AND DOCSDETAILS.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
                             }
-                            string executed = myResult == "" ? "Process Completed" : _bdvr.BDVRCommadExecution(myResult);
+                            string executed = myCommand == "" ? "Process Completed" : _bdvr.BDVRCommandExecution(myCommand);
                             myErrors += executed == "Process Completed" ? "" : executed + " ";
                         }
                     }
@@ -370,13 +370,13 @@ namespace BriviTec
                        myErrors += ex.Message + " ";
                     }
                 }
-                myCommand = myErrors == "" ? "All values were updated" : "Not all values were updated: " + myErrors;
+                myResult = myErrors == "" ? "All values were updated" : "Not all values were updated: " + myErrors;
             }
             else
             {
-                myCommand = "There were no values to update";
+                myResult = "There were no values to update";
             }
-            return myCommand;
+            return myResult;
             
         }
 

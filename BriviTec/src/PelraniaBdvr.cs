@@ -17,10 +17,10 @@ namespace BriviTec
         private string _PelraNiaUserId = "STANDARD";
         private string _PelraNiaAPIToken = "";
 
-        public PelraniaBdvr(string PelraNiaConnectionString, string PelraNiaUSerId)
+        public PelraniaBdvr(string PelraNiaConnectionString, string PelraNiaUserId)
         {
             _PelraNiaConnectionString = PelraNiaConnectionString;
-            _PelraNiaUserId = PelraNiaUSerId;
+            _PelraNiaUserId = PelraNiaUserId;
             LicenseValidation _License = new LicenseValidation(PelraNiaConnectionString);
             if (_License.IsValidLicense() == false)
             {
@@ -30,10 +30,10 @@ namespace BriviTec
             }
         }
 
-        public PelraniaBdvr(string PelraNiaConnectionString, string PelraNiaUSerId, string WebUserId = null, string PelraNiaAPIToken = null)
+        public PelraniaBdvr(string PelraNiaConnectionString, string PelraNiaUserId, string WebUserId = null, string PelraNiaAPIToken = null)
         {
             _PelraNiaConnectionString = PelraNiaConnectionString;
-            _PelraNiaUserId = PelraNiaUSerId;
+            _PelraNiaUserId = PelraNiaUserId;
             _WebUserId = WebUserId;
             _PelraNiaAPIToken = PelraNiaAPIToken;
             LicenseValidation _License = new LicenseValidation(PelraNiaConnectionString);
@@ -324,7 +324,7 @@ namespace BriviTec
             return _result;
         }
 
-        public string BDVRCommadExecution(string CommandTextSql)
+        public string BDVRCommandExecution(string CommandTextSql)
         {
             string _result = "Process Started";
             try

@@ -26,10 +26,10 @@ namespace FenbeNor
         /// A call with only a connection string binds to the one-argument constructor, so this
         /// overload is reached only when a user id is passed explicitly.
         /// </summary>
-        public BDVR(string PelraNiaConnectionString, string PelraNiaUSerId = "STANDARD")
+        public BDVR(string PelraNiaConnectionString, string PelraNiaUserId = "STANDARD")
         {
             _PelraNiaConnectionString = PelraNiaConnectionString;
-            _PelraNiaUserId= PelraNiaUSerId;
+            _PelraNiaUserId= PelraNiaUserId;
         }
 
         /// <summary>
@@ -37,10 +37,10 @@ namespace FenbeNor
         /// initialisers; a null value on a parameter is not sent as SQL NULL unless converted to
         /// DBNull.
         /// </summary>
-        public BDVR(string PelraNiaConnectionString, string PelraNiaUSerId = "STANDARD", string WebUserId=null, string PelraNiaAPIToken=null)
+        public BDVR(string PelraNiaConnectionString, string PelraNiaUserId = "STANDARD", string WebUserId=null, string PelraNiaAPIToken=null)
         {
             _PelraNiaConnectionString = PelraNiaConnectionString;
-            _PelraNiaUserId = PelraNiaUSerId;
+            _PelraNiaUserId = PelraNiaUserId;
             _WebUserId = WebUserId;
             _PelraNiaAPIToken = PelraNiaAPIToken;
         }

@@ -39,9 +39,9 @@ namespace SolmeVex
         }
         public void Log(String logMessage, String processStep)
         {
-            string sPath = String.Format("{0:MM-dd-yyyy}", DateTime.Now);
-            System.IO.Directory.CreateDirectory("Logs\\" + sPath);
-            using (System.IO.StreamWriter w = System.IO.File.AppendText("Logs\\" + sPath + "\\Activity" + sPath + "_" + processStep + ".txt"))
+            string cdate = String.Format("{0:MM-dd-yyyy}", DateTime.Now);
+            System.IO.Directory.CreateDirectory("Logs\\" + cdate);
+            using (System.IO.StreamWriter w = System.IO.File.AppendText("Logs\\" + cdate + "\\Activity" + cdate + "_" + processStep + ".txt"))
             {
                 w.WriteLine("{0} | {1} | {2}", DateTime.Now.ToLongTimeString(), processStep, logMessage);
             }
@@ -183,7 +183,7 @@ namespace SolmeVex
         }
         #endregion
         #region Publishing
-        public string Punblish(string shortfilenamewithext, string publishdirectory)
+        public string Publish(string shortfilenamewithext, string publishdirectory)
         {
             string ret = "";
             try
@@ -207,7 +207,7 @@ namespace SolmeVex
             return ret;
 
         }
-        public string Unpunblish(string shortfilenamewithext, string publishdirectory)
+        public string Unpublish(string shortfilenamewithext, string publishdirectory)
         {
             string ret = "";
             try

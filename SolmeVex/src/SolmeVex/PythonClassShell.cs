@@ -37,11 +37,11 @@ namespace SolmeVex
         
         public void Log(string logMessage, string processStep)
         {
-            string Month = string.Format("{0:MM-dd-yyyy}", DateTime.Now);
+            string curDate = string.Format("{0:MM-dd-yyyy}", DateTime.Now);
             // Logs go into Year\Month\Day folders, unlike the Year-Month folders used by
             // ReadMarksheet.
             Directory.CreateDirectory("Logs\\" + System.DateTime.Now.Year.ToString() + "\\" + System.DateTime.Now.Month.ToString() + "\\" + System.DateTime.Now.Day.ToString());
-            using (StreamWriter w = File.AppendText("Logs\\" + System.DateTime.Now.Year.ToString() + "\\" + System.DateTime.Now.Month.ToString() + "\\" + System.DateTime.Now.Day.ToString() + "\\Activity" + Month + "_" + processStep + ".txt"))
+            using (StreamWriter w = File.AppendText("Logs\\" + System.DateTime.Now.Year.ToString() + "\\" + System.DateTime.Now.Month.ToString() + "\\" + System.DateTime.Now.Day.ToString() + "\\Activity" + curDate + "_" + processStep + ".txt"))
             {
                 w.WriteLine("{0} | {1} | {2}", DateTime.Now.ToLongTimeString(), processStep, logMessage);
             }

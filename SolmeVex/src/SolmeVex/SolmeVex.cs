@@ -81,22 +81,22 @@ namespace SolmeVex {
         {
             DateTime now = DateTime.Now;
             string logFolder = now.Year.ToString() + "-" + now.Month.ToString();
-            string Month = string.Format("{0:MM-dd-yyyy}", now);
+            string curDate = string.Format("{0:MM-dd-yyyy}", now);
             Directory.CreateDirectory("Logs\\" + logFolder);
-            using (StreamWriter w = File.AppendText("Logs\\" + logFolder + "\\Activity" + Month + "_" + processStep + ".txt"))
+            using (StreamWriter w = File.AppendText("Logs\\" + logFolder + "\\Activity" + curDate + "_" + processStep + ".txt"))
             {
 
                 w.WriteLine("{0} | {1} | {2}", DateTime.Now.ToLongTimeString(), processStep, logMessage);
             }
         }
 
-        public void Log2(string logMessage, string processStep)
+        public void LogMessageOnly(string logMessage, string processStep)
         {
             DateTime now = DateTime.Now;
             string logFolder = now.Year.ToString() + "-" + now.Month.ToString();
-            string Month = string.Format("{0:MM-dd-yyyy}", now);
+            string curDate = string.Format("{0:MM-dd-yyyy}", now);
             Directory.CreateDirectory("Logs\\" + logFolder);
-            using (StreamWriter w = File.AppendText("Logs\\" + logFolder + "\\Activity" + Month + "_" + processStep + ".txt"))
+            using (StreamWriter w = File.AppendText("Logs\\" + logFolder + "\\Activity" + curDate + "_" + processStep + ".txt"))
             {
 
                 w.WriteLine(logMessage);
@@ -126,10 +126,10 @@ namespace SolmeVex {
             {
                 string[] lines = System.IO.File.ReadAllLines(MarksheetFullPathWithExt);
                 List<MarksheetQuestion> marksheetinformation = new List<MarksheetQuestion>();
-                MarksheetReference markshetTopProfile = new MarksheetReference();
+                MarksheetReference marksheetTopProfile = new MarksheetReference();
                 // An empty file throws here because lines[0] does not exist.
-                markshetTopProfile = JsonConvert.DeserializeObject<MarksheetReference>(lines[0]);
-                MarksheetResult marsheetResult;
+                marksheetTopProfile = JsonConvert.DeserializeObject<MarksheetReference>(lines[0]);
+                MarksheetResult marksheetResult;
                 for (int i = 1; i < lines.Length; i++)
                 {
                     MarksheetQuestion marksheetQuestions = new MarksheetQuestion();
@@ -140,11 +140,11 @@ namespace SolmeVex {
 
                 }
 
-                marsheetResult = new MarksheetResult();
-                marsheetResult = JsonConvert.DeserializeObject<MarksheetResult>(lines[lines.Length - 1]);
-                listResult.Reference = markshetTopProfile;
+                marksheetResult = new MarksheetResult();
+                marksheetResult = JsonConvert.DeserializeObject<MarksheetResult>(lines[lines.Length - 1]);
+                listResult.Reference = marksheetTopProfile;
                 listResult.Questions = marksheetinformation;
-                listResult.Result = marsheetResult;
+                listResult.Result = marksheetResult;
             }
             return listResult;
         }
@@ -161,7 +161,7 @@ namespace SolmeVex {
             try
             {
                 Log("Started InsertIntoMarksheetTable", "InsertIntoMarksheetTable");
-                PelraniaBdvr flexblexController = new PelraniaBdvr(BDVRConnectionString, "STANDARD");
+                PelraniaBdvr pelraniaBdvr = new PelraniaBdvr(BDVRConnectionString, "STANDARD");
                 Log("BDVR Connected", "InsertIntoMarksheetTable");
 
                 // I check if folder has been set
@@ -206,8 +206,8 @@ namespace SolmeVex {
                                 // Counted before the insert runs, so a failed insert still adds to
                                 // the record total.
                                 intNumberRecords = intNumberRecords + 1;
-                                flexblexController.BDVRCommadExecution(sSQL);
-                                Log2(sSQL, "Executed");
+                                pelraniaBdvr.BDVRCommandExecution(sSQL);
+                                LogMessageOnly(sSQL, "Executed");
 
 
                             }
@@ -221,20 +221,20 @@ namespace SolmeVex {
 
                         // then I set where I want to place the processed file
                         Directory.CreateDirectory(_processedFolder);
-                        string targetDirec = Path.Combine(_processedFolder, Path.GetFileName(file));
+                        string targetFile = Path.Combine(_processedFolder, Path.GetFileName(file));
 
 
                         // An existing file with the same name is deleted first because a move will
                         // not overwrite its target.
-                        if (File.Exists(targetDirec))
+                        if (File.Exists(targetFile))
                         {
-                            File.Delete(targetDirec);
+                            File.Delete(targetFile);
                         }
 
 
                         // Directory.Move also moves files; the file is moved even when some of its
                         // inserts failed.
-                        Directory.Move(file, targetDirec);
+                        Directory.Move(file, targetFile);
                         Log("File moved to processed folder " + file, "InsertIntoMarksheetTable");
                     }
 
@@ -243,7 +243,7 @@ namespace SolmeVex {
                 }
 
                 Log("Entire directory has been searched and processed", "InsertIntoMarksheetTable");
-                string BdvrResults = flexblexController.BDVRUtilityExecution("flx_tility_uniquiz_marksheet_data", "DataUpdate", "STANDARD");
+                string BdvrResults = pelraniaBdvr.BDVRUtilityExecution("flx_tility_uniquiz_marksheet_data", "DataUpdate", "STANDARD");
                 Log("Update Utility <Exec dbo.flx_tility_uniquiz_marksheet_data 'DataUpdate','STANDARD'> :" + BdvrResults, "InsertIntoMarksheetTable");
 
             }

@@ -207,7 +207,7 @@ namespace SolmeVex
             return exceptionMessage;
         }
 
-        #region MyRegion
+        #region Question content and navigation
 
         public QuestionFolder GetQuestionContent(string QuestionDocNo)
         {

@@ -16,10 +16,10 @@ namespace SolmeVex
         private string _PelraNiaUserId = "STANDARD";
 
         public UniverseDataEntry(string PelraNiaConnectionString,
-                                string PelraNiaUSerId="STANDARD")
+                                string PelraNiaUserId="STANDARD")
         {
             _PelraNiaConnectionString = PelraNiaConnectionString;
-            _PelraNiaUserId = PelraNiaUSerId;
+            _PelraNiaUserId = PelraNiaUserId;
             _bdvr = new PelraniaBdvr(_PelraNiaConnectionString, _PelraNiaUserId);
 
         }
