@@ -30,8 +30,7 @@ namespace BriviTec
         {
             _PelraNiaConnectionString = PelraNiaConnectionString;
             _PelraNiaUserId = PelraNiaUserId;
-            PelraniaBdvr NewMyDb = new PelraniaBdvr(PelraNiaConnectionString, PelraNiaUserId);
-            _bdvr = NewMyDb;
+            _bdvr = new PelraniaBdvr(PelraNiaConnectionString, PelraNiaUserId);
            
         }
 
@@ -41,8 +40,7 @@ namespace BriviTec
             _PelraNiaUserId = PelraNiaUserId;
             _WebUserId = WebUserId;
             _PelraNiaAPIToken = PelraNiaAPIToken;
-            PelraniaBdvr NewMyDb = new PelraniaBdvr(PelraNiaConnectionString, PelraNiaUserId);
-            _bdvr = NewMyDb;
+            _bdvr = new PelraniaBdvr(PelraNiaConnectionString, PelraNiaUserId);
         }
        
         #endregion
@@ -121,8 +119,6 @@ namespace BriviTec
             {
                 conn.Open();
             }
-            SqlCommand customCommand = conn.CreateCommand();
-            customCommand.CommandTimeout = 0;
 
             string docsetups = "SELECT VALUENAME,VALDATATYPE FROM DOCVALSETUP WHERE DOCCODE='" + SqlText(myDocument) + "'";
             using System.Data.Common.DbDataReader DocSetupsReader = _bdvr.FlxDbDataReader(docsetups);
@@ -264,8 +260,6 @@ namespace BriviTec
             {
                 conn.Open();
             }
-            SqlCommand customCommand = conn.CreateCommand();
-            customCommand.CommandTimeout = 0;
 
             
             string docsetups = "SELECT VALUENAME FROM DOCVALSETUP WHERE DOCCODE='" + SqlText(SelDocCode) + "'";
@@ -329,8 +323,6 @@ namespace BriviTec
             {
                 conn.Open();
             }
-            SqlCommand customCommand = conn.CreateCommand();
-            customCommand.CommandTimeout = 0;
 
             string docsetups = "SELECT VALUENAME FROM DOCVALSETUP WHERE DOCCODE='" + SqlText(SelDocCode) + "'";
             using System.Data.Common.DbDataReader DocSetupsReader = _bdvr.FlxDbDataReader(docsetups);
@@ -349,7 +341,7 @@ namespace BriviTec
 
                             if (flxDocTableFieldType(SelDocCode, s) == flxDocTableFieldTypes.Value_Field_Number)
                             {
-                                myCommand = "UPDATE " + myDocTable + " SET [" + SqlName((string)DocSetupsReader.GetValue(DocSetupsReader.GetOrdinal("VALUENAME"))) + "]=SingleActDocValue.BALANCE FROM SingleActDocValue WHERE (SingleActDocValue.VALUENAME ='" + SqlText(s) + "' AND SingleActDocValue.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
+                                myCommand = "UPDATE " + myDocTable + " SET [" + SqlName(s) + "]=SingleActDocValue.BALANCE FROM SingleActDocValue WHERE (SingleActDocValue.VALUENAME ='" + SqlText(s) + "' AND SingleActDocValue.DOCNO=" + myDocTable + ".DOCNO) AND " + DocTableWhereClause + ";";
                             }
                             if (flxDocTableFieldType(SelDocCode, s) == flxDocTableFieldTypes.VAlue_Field_Text)
                             {
@@ -388,11 +380,8 @@ namespace BriviTec
             {
                 conn.Open();
             }
-            SqlCommand customCommand = conn.CreateCommand();
-            customCommand.CommandTimeout = 0;
 
-            string sqlHeadings = selectSQLstr;
-            using System.Data.Common.DbDataReader dataReader = _bdvr.FlxDbDataReader(sqlHeadings);
+            using System.Data.Common.DbDataReader dataReader = _bdvr.FlxDbDataReader(selectSQLstr);
             List<string> vNames = new List<string>();
 
             if (dataReader.HasRows)

@@ -62,7 +62,6 @@ namespace BriviTec
                 cmd.CommandTimeout = 0;
                 cmd.CommandText = "flx_Automatic_Document_value_WithDocno";
                 cmd.CommandType = CommandType.StoredProcedure;
-                cmd.CommandTimeout = 0;
                 cmd.Parameters.Clear();
 
                 _Sql = "Exec flx_Automatic_Document_value_WithDocno ";
@@ -288,7 +287,6 @@ namespace BriviTec
                 cmd.CommandTimeout = 0;
                 cmd.CommandText = UtilityProcedure;
                 cmd.CommandType = CommandType.StoredProcedure;
-                cmd.CommandTimeout = 0;
 
                 DbParameter MainUtilityParameter_parameters = cmd.CreateParameter();
                 MainUtilityParameter_parameters.ParameterName = "@MainUtilityParameter";
@@ -335,7 +333,6 @@ namespace BriviTec
                 cmd.CommandTimeout = 0;
                 cmd.CommandText = CommandTextSql;
                 cmd.CommandType = CommandType.Text;
-                cmd.CommandTimeout = 0;
 
 
                 cmd.ExecuteNonQuery();
@@ -469,8 +466,7 @@ namespace BriviTec
         public IEnumerable<string> GetIEnumerableSingleValueList(string BasicSQLQuery)
         {
             List<string> _List = new List<string>();
-            string _Sql = BasicSQLQuery;
-            DbDataReader dr = FlxDbDataReader(_Sql);
+            DbDataReader dr = FlxDbDataReader(BasicSQLQuery);
             if (dr.HasRows)
             {
                 while (dr.Read())
@@ -562,10 +558,6 @@ namespace BriviTec
             {
                 _myconnection.Open();
             }
-            if (_myconnection.State == ConnectionState.Closed)
-            {
-                _myconnection.Open();
-            }
             SqlCommand cmd = _myconnection.CreateCommand();
             cmd.CommandText = _Sql;
             cmd.CommandType = CommandType.StoredProcedure;
@@ -594,8 +586,7 @@ namespace BriviTec
         public int FlxRecordCount(string SelectCountSqlstring)
         {
             int _result = 0;
-            string _Sql = SelectCountSqlstring;
-            DbDataReader dr = FlxDbDataReader(_Sql);
+            DbDataReader dr = FlxDbDataReader(SelectCountSqlstring);
             if (dr.HasRows)
             {
                 while (dr.Read())
@@ -615,10 +606,9 @@ namespace BriviTec
         public double FlxRecordSum(string SelectSumSqlstring)
         {
             double _result = 0;
-            string _Sql = SelectSumSqlstring;
             try
             {
-                DbDataReader dr = FlxDbDataReader(_Sql);
+                DbDataReader dr = FlxDbDataReader(SelectSumSqlstring);
                 if (dr.HasRows)
                 {
                     while (dr.Read())
@@ -632,10 +622,9 @@ namespace BriviTec
                 }
                 dr.Close();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 _result = 0;
-                ex.Message.ToString();
             }
             return _result;
         }

@@ -126,13 +126,13 @@ namespace LanroVio
                 cmd.CommandText = sqlDelete;
                 cmd.Parameters.AddWithValue("@name", PropertyName.Trim());
 
-                int rows = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
                 Log("Executed :" + sqlDelete);
 
                 cmd.CommandText = sqlInsert;
                 cmd.Parameters.AddWithValue("@value", PropertyValue.Trim());
 
-                rows = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
                 Log("Executed :" + sqlInsert);
 
             }

@@ -86,7 +86,6 @@ namespace FenbeNor
                 MyCommand.CommandTimeout = 0;
                 MyCommand.CommandText = "flx_Automatic_Document_value";
                 MyCommand.CommandType = CommandType.StoredProcedure;
-                MyCommand.CommandTimeout = 0;
 
                 MyCommand.Parameters.Clear();
                 // sSQL is only a readable copy of the call for error messages; the command itself
@@ -339,7 +338,6 @@ namespace FenbeNor
                 // example "Exec proc @MainUtilityParameter, @PelraNiaUserId, @OutputResult
                 // OUTPUT", or the output stays empty.
                 MyCommand.CommandType = CommandType.Text;
-                MyCommand.CommandTimeout = 0;
 
                 DbParameter dbParameter1 = MyCommand.CreateParameter();
                 dbParameter1.ParameterName = "@MainUtilityParameter";

@@ -51,9 +51,8 @@ namespace SolmeVex
         #region Python shell starter
         PythonClassShell StartShell()
         {
-            PythonClassShell shell = new PythonClassShell(this.pythonfile
+            return new PythonClassShell(this.pythonfile
                             , this.pythonclass,new object[] { this.dbase, this.spath });
-            return shell;
         }
         #endregion
         #region Profile
@@ -77,7 +76,7 @@ namespace SolmeVex
             try
             {
                 
-                ret = StartShell().CallFunction("ListProfileContent", new object[] { this.proftype, this.profrefs, this.profId }); ;
+                ret = StartShell().CallFunction("ListProfileContent", new object[] { this.proftype, this.profrefs, this.profId });
                
             }
             catch (Exception ex)

@@ -126,22 +126,18 @@ namespace SolmeVex {
             {
                 string[] lines = System.IO.File.ReadAllLines(MarksheetFullPathWithExt);
                 List<MarksheetQuestion> marksheetinformation = new List<MarksheetQuestion>();
-                MarksheetReference marksheetTopProfile = new MarksheetReference();
                 // An empty file throws here because lines[0] does not exist.
-                marksheetTopProfile = JsonConvert.DeserializeObject<MarksheetReference>(lines[0]);
-                MarksheetResult marksheetResult;
+                MarksheetReference marksheetTopProfile = JsonConvert.DeserializeObject<MarksheetReference>(lines[0]);
                 for (int i = 1; i < lines.Length; i++)
                 {
-                    MarksheetQuestion marksheetQuestions = new MarksheetQuestion();
-                    marksheetQuestions = JsonConvert.DeserializeObject<MarksheetQuestion>(lines[i]);
+                    MarksheetQuestion marksheetQuestions = JsonConvert.DeserializeObject<MarksheetQuestion>(lines[i]);
                     marksheetinformation.Add(marksheetQuestions);
 
 
 
                 }
 
-                marksheetResult = new MarksheetResult();
-                marksheetResult = JsonConvert.DeserializeObject<MarksheetResult>(lines[lines.Length - 1]);
+                MarksheetResult marksheetResult = JsonConvert.DeserializeObject<MarksheetResult>(lines[lines.Length - 1]);
                 listResult.Reference = marksheetTopProfile;
                 listResult.Questions = marksheetinformation;
                 listResult.Result = marksheetResult;

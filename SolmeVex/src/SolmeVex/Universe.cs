@@ -54,8 +54,7 @@ namespace SolmeVex
         {
             // A new shell is built for every call, so no state carries over between back-end
             // calls.
-            PythonClassShell Cs = new PythonClassShell(pythonfile, pythonclass, new object[] { dbase, spath });
-            return Cs;
+            return new PythonClassShell(pythonfile, pythonclass, new object[] { dbase, spath });
         }
 
         /// <summary>
@@ -127,8 +126,7 @@ namespace SolmeVex
         {
             // The operation object gets the current file and class names. A later SetPythonFile
             // call does not affect objects that were already returned.
-            ProfileOperation universeProfileOp = new ProfileOperation(pythonfile, pythonclass, dbase, spath,Profiletype,ProfileReferences,Profileid);
-            return universeProfileOp;
+            return new ProfileOperation(pythonfile, pythonclass, dbase, spath,Profiletype,ProfileReferences,Profileid);
         }
 
         public string CopyFileToDirectory(string fullfilename, string directorypath)
@@ -217,7 +215,6 @@ namespace SolmeVex
 
             var QuestionDocDirectory = System.IO.Path.Combine(spath, QuestionDocNo);
             QuestionFolder MyfileContent = new QuestionFolder();
-            QuestionExtract QnExtractContent = new QuestionExtract();
 
             // This default record is filled in first so the caller always gets a fully populated
             // object, even when the folder or its data file is missing.
@@ -243,8 +240,7 @@ namespace SolmeVex
                 "\"Correct_Option\": \"DEFAULT\"," +
                 "\"Option_Reason\": \"DEFAULT\"}]}";
 
-            QnExtractContent = Newtonsoft.Json.JsonConvert.DeserializeObject<QuestionExtract>(DefaultFlxJson);
-            MyfileContent.FlxJsonFile = QnExtractContent;
+            MyfileContent.FlxJsonFile = Newtonsoft.Json.JsonConvert.DeserializeObject<QuestionExtract>(DefaultFlxJson);
             MyfileContent.QnImage = "Default";
             MyfileContent.AnsImage = "Default";
             MyfileContent.ErrorMessage = "No Error";
@@ -264,8 +260,7 @@ namespace SolmeVex
                             var qncontents = System.IO.File.ReadAllText(file);
                             if (!string.IsNullOrEmpty(qncontents))
                             {
-                                QnExtractContent = Newtonsoft.Json.JsonConvert.DeserializeObject<QuestionExtract>(qncontents);
-                                MyfileContent.FlxJsonFile = QnExtractContent;
+                                MyfileContent.FlxJsonFile = Newtonsoft.Json.JsonConvert.DeserializeObject<QuestionExtract>(qncontents);
                             }
 
                         }
