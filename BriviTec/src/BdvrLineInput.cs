@@ -1,6 +1,3 @@
-using System.Data.SqlClient;
-
-
 namespace BriviTec
 {
     public class BdvrLineInput

@@ -1,8 +1,5 @@
 using Microsoft.Data.Sqlite;
 using System;
-using System.Data;
-using System.Data.Common;
-using System.Data.SQLite;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;

@@ -1,19 +1,4 @@
 using System;
-using System.Diagnostics;
-using Microsoft.Win32.SafeHandles;
-using IronPython.Modules;
-using IronPython.Runtime;
-using IronPython.Runtime.Binding;
-using System.Runtime.InteropServices;
-using Microsoft.CSharp;
-using Microsoft.CSharp.RuntimeBinder;
-using System.Runtime.CompilerServices;
-using Microsoft.Scripting;
-using System.Data.SQLite;
-using BriviTec;
-using System.Data.Sql;
-using System.Data.SqlClient;
-using System.IO.Enumeration;
 
 namespace SolmeVex
 {

@@ -2,9 +2,6 @@ using System;
 using System.IO;
 using IronPython.Hosting;
 using Microsoft.Scripting.Hosting;
-using Newtonsoft.Json;
-using BriviTec;
-using FenbeNor;
 
 namespace SolmeVex
 {

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using IronPython.Hosting;
-using Microsoft.Scripting.Hosting;
 using Newtonsoft.Json;
 using BriviTec;
-using FenbeNor;
 
 namespace SolmeVex {
 

@@ -1,5 +1,4 @@
 using BriviTec;
-using Newtonsoft.Json;
 using System;
 
 namespace SolmeVex
