@@ -339,33 +339,33 @@ namespace FenbeNor
                 // OUTPUT", or the output stays empty.
                 MyCommand.CommandType = CommandType.Text;
 
-                DbParameter dbParameter1 = MyCommand.CreateParameter();
-                dbParameter1.ParameterName = "@MainUtilityParameter";
-                dbParameter1.Value = MainUtilityParameter;
-                dbParameter1.DbType = System.Data.DbType.String;
-                dbParameter1.Size = 100;
-                MyCommand.Parameters.Add(dbParameter1);
+                DbParameter MainUtilityParameter_parameters = MyCommand.CreateParameter();
+                MainUtilityParameter_parameters.ParameterName = "@MainUtilityParameter";
+                MainUtilityParameter_parameters.Value = MainUtilityParameter;
+                MainUtilityParameter_parameters.DbType = System.Data.DbType.String;
+                MainUtilityParameter_parameters.Size = 100;
+                MyCommand.Parameters.Add(MainUtilityParameter_parameters);
                 sSQL = sSQL + " @MainUtilityParameter='" + MainUtilityParameter + "'";
 
-                DbParameter dbParameter3 = MyCommand.CreateParameter();
-                dbParameter3.ParameterName = "@PelraNiaUserId";
-                dbParameter3.Value = PelraNiaUserId;
-                dbParameter3.DbType = System.Data.DbType.String;
-                dbParameter3.Size = 50;
-                MyCommand.Parameters.Add(dbParameter3);
+                DbParameter PelraNiaUserId_parameters = MyCommand.CreateParameter();
+                PelraNiaUserId_parameters.ParameterName = "@PelraNiaUserId";
+                PelraNiaUserId_parameters.Value = PelraNiaUserId;
+                PelraNiaUserId_parameters.DbType = System.Data.DbType.String;
+                PelraNiaUserId_parameters.Size = 50;
+                MyCommand.Parameters.Add(PelraNiaUserId_parameters);
                 sSQL = sSQL + ",@PelraNiaUserId='" + PelraNiaUserId + "'";
 
-                DbParameter dbParameter2001 = MyCommand.CreateParameter();
-                dbParameter2001.ParameterName = "@OutputResult";
-                dbParameter2001.DbType = System.Data.DbType.String;
-                dbParameter2001.Direction = System.Data.ParameterDirection.Output;
-                dbParameter2001.Size = 50;
-                MyCommand.Parameters.Add(dbParameter2001);
+                DbParameter OutputResult_parameters = MyCommand.CreateParameter();
+                OutputResult_parameters.ParameterName = "@OutputResult";
+                OutputResult_parameters.DbType = System.Data.DbType.String;
+                OutputResult_parameters.Direction = System.Data.ParameterDirection.Output;
+                OutputResult_parameters.Size = 50;
+                MyCommand.Parameters.Add(OutputResult_parameters);
 
                 MyCommand.ExecuteNonQuery();
 
 
-                retvalString = System.Convert.ToString(dbParameter2001.Value);
+                retvalString = System.Convert.ToString(OutputResult_parameters.Value);
             }
             catch (Exception ex)
             {
